@@ -104,9 +104,10 @@ public sealed class TorchProcessor : Processor<ProcessorPrefabInfo<Fireplace>>
             // taken; a chest at or below the minimum gives 0.
             var take = Math.Min(missing, Math.Max(0, have - c.LeaveAtLeast.Value));
             if (take == 0) continue;
-            // Only the owner may write the chest's items. Ownership is requested and the chest
-            // skipped this round, to be tried again on a later check.
+            // Only the owner may write the chest's items or the light's fuel. Ownership is requested and
+            // the chest or light skipped this round, to be tried again on a later check.
             if (!source.IsOwnerOrUnassigned()) { registry.RequestOwnership(source); continue; }
+            if (!fire.IsOwnerOrUnassigned()) { registry.RequestOwnership(fire); break; }
             work.RemoveItem(fuelName, take, -1, true);
             ZPackage p = new(); work.Save(p);
             fire.ReleaseOwnership();
