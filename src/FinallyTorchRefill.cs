@@ -59,26 +59,26 @@ public sealed class TorchProcessor : Processor<ProcessorPrefabInfo<Fireplace>>
 
     protected override ProcessResult Process(ServersideQoLZDO fire, IReadOnlyList<Peer> peers, ProcessorPrefabInfo<Fireplace> info)
     {
-        var c = ConfigBase<TorchConfig>.Instance;
-        var s = info.Component;
-        if (!allowed.Contains(fire.ZDO.GetPrefab()) || fire.Vars.GetCreator().Value == 0 || s.m_fuelItem is null || !s.m_canRefill || s.m_infiniteFuel) return ProcessResult.Skip;
+        var config = ConfigBase<TorchConfig>.Instance;
+        var fireplace = info.Component;
+        if (!allowed.Contains(fire.ZDO.GetPrefab()) || fire.Vars.GetCreator().Value == 0 || fireplace.m_fuelItem is null || !fireplace.m_canRefill || fireplace.m_infiniteFuel) return ProcessResult.Skip;
         var last = fire.ZDO.GetLong(ZDOVars.s_lastTime);
         var now = ZNet.instance.GetTime().Ticks;
         // Only acts while the fire's last-update time is set, not in the future, and no more than
         // 10 seconds old, so a light nobody is near is left alone and retried each interval.
-        if (last <= 0 || last > now || now - last > TimeSpan.TicksPerSecond * 10) return ScheduleReprocessing(c.CheckInterval.Value);
+        if (last <= 0 || last > now || now - last > TimeSpan.TicksPerSecond * 10) return ScheduleReprocessing(config.CheckInterval.Value);
         var fuel = fire.ZDO.GetFloat(ZDOVars.s_fuel, -1);
         var max = fire.Fields<Fireplace>().GetFloat(() => x => x.m_maxFuel);
         // Refills only at half fuel or less. NaN, infinite, negative or missing fuel and a zero
         // maximum are treated as nothing to do.
-        if (float.IsNaN(fuel) || float.IsInfinity(fuel) || fuel < 0 || max <= 0 || fuel > max / 2) return ScheduleReprocessing(c.CheckInterval.Value);
+        if (float.IsNaN(fuel) || float.IsInfinity(fuel) || fuel < 0 || max <= 0 || fuel > max / 2) return ScheduleReprocessing(config.CheckInterval.Value);
         // Rounds the gap down to whole items. For example, max 10 and fuel 4.6 give 5, never
         // overfilling.
         var missing = Mathf.FloorToInt(max - fuel);
-        if (missing <= 0) return ScheduleReprocessing(c.CheckInterval.Value);
+        if (missing <= 0) return ScheduleReprocessing(config.CheckInterval.Value);
         var registry = Instance<ContainerRegistryProcessor>();
         // Compared with squared distances so no square root is needed; a 10 m range becomes 100.
-        var range = c.Range.Value * c.Range.Value;
+        var range = config.Range.Value * config.Range.Value;
         List<ServersideQoLZDO> nearby = new();
         // Sector buckets next to the fire can hold chests beyond range, so each one is checked by
         // exact distance.
@@ -98,11 +98,11 @@ public sealed class TorchProcessor : Processor<ProcessorPrefabInfo<Fireplace>>
             // save below is written back.
             Inventory work = new("Torch refill", null, inv.GetWidth(), inv.GetHeight());
             work.Load(new ZPackage(b));
-            var fuelName = s.m_fuelItem.m_itemData.m_shared.m_name;
+            var fuelName = fireplace.m_fuelItem.m_itemData.m_shared.m_name;
             var have = work.GetAllItems().Where(i => i.m_shared.m_name == fuelName).Sum(i => i.m_stack);
             // Leaves LeaveAtLeast in each chest. With 3 in stock and a minimum of 1, at most 2 are
             // taken; a chest at or below the minimum gives 0.
-            var take = Math.Min(missing, Math.Max(0, have - c.LeaveAtLeast.Value));
+            var take = Math.Min(missing, Math.Max(0, have - config.LeaveAtLeast.Value));
             if (take == 0) continue;
             // Only the owner may write the chest's items or the light's fuel. Ownership is requested and
             // the chest or light skipped this round, to be tried again on a later check.
@@ -115,11 +115,11 @@ public sealed class TorchProcessor : Processor<ProcessorPrefabInfo<Fireplace>>
             // Counts down the gap as fuel is added, so later chests supply only what is still
             // needed.
             fuel += take; fire.ZDO.Set(ZDOVars.s_fuel, fuel); missing -= take;
-            if (c.LogRefills.Value) Logger.LogInfo($"Refilled {s.gameObject.name} {fire.ZDO.m_uid}: {take} {s.m_fuelItem.name} from {source.ZDO.m_uid}.");
+            if (config.LogRefills.Value) Logger.LogInfo($"Refilled {fireplace.gameObject.name} {fire.ZDO.m_uid}: {take} {fireplace.m_fuelItem.name} from {source.ZDO.m_uid}.");
             // Stops once the light is full. If chests run short, the remaining gap carries to the
             // next check.
             if (missing <= 0) break;
         }
-        return ScheduleReprocessing(c.CheckInterval.Value);
+        return ScheduleReprocessing(config.CheckInterval.Value);
     }
 }
